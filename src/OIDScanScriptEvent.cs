@@ -1,0 +1,153 @@
+using System.Collections.Generic;
+using CalmScript;
+
+namespace Toys.ScriptingNodes
+{
+    /// <summary>
+    /// Event that handles OIDs.
+    /// </summary>
+    [ScriptNode("Events/Toys/OID Scan Event", "An event that occurs when a OID has been scanned through a visual scanner.")]
+    public sealed class OIDScanScriptEvent : ScriptEvent, IOIDEventReceiver
+    {
+        #region Input/Output Ports
+
+        [ScriptPort("useQueue", "If a queue should be used for scan events, to make sure none is missed.")]
+        private readonly InputPort<bool> useQueue = new InputPort<bool>(true);
+
+        [ScriptPort("enabledVar", "A variable that controls if this event is enabled or not.")]
+        [AllowNull]
+        private readonly InputPort<ScriptVariable<bool>> enabledVar = new InputPort<ScriptVariable<bool>>() { AllowBindings = false };
+
+        [ScriptPort("consumeEvents", "If scan events are consumed when handled.")]
+        private readonly InputPort<bool> consumeEvents = new InputPort<bool>(true);
+
+        [ScriptPort("oidType", "The type of OID scanned.")]
+        private readonly OutputPort<OIDTypes> oidType = new OutputPort<OIDTypes>();
+
+        [ScriptPort("oid", "The OID.")]
+        private readonly OutputPort<uint> oid = new OutputPort<uint>();
+
+        #endregion
+
+        public OIDScanScriptEvent()
+        {
+
+        }
+
+        #region ScriptEvent Interface
+
+        public string ReceiverName
+        {
+            get
+            {
+                if (Stage.Script != null)
+                    return string.Format("{0} (NodeID: {1}) in stage {2}, script {3}", NodeName, ID, Stage.StageName, Stage.Script.Name);
+                else
+                    return string.Format("{0} (NodeID: {1}) in stage {2}, library {3}", NodeName, ID, Stage.StageName, Library.Name);
+            }
+        }
+
+        protected override void OnInit(bool stage)
+        {
+            // Make sure we don't have any old data.
+            if (stage)
+            {
+                // The lock guards against scan callbacks that may run outside Update.
+                lock (scanQueue)
+                    scanQueue.Clear();
+
+                OIDScanEventManager.SubscribeReadEvents(this);
+            }
+
+            base.OnInit(stage);
+        }
+
+        protected override void OnDeinit(bool stage)
+        {
+            // Make sure we don't have any old data.
+            if (stage)
+            {
+                // Unsubscribe first so no new OID can be enqueued after the clear.
+                OIDScanEventManager.UnsubscribeReadEvents(this);
+
+                lock (scanQueue)
+                    scanQueue.Clear();
+            }
+
+            base.OnDeinit(stage);
+        }
+
+        public override void Update(float dt)
+        {
+            // Do not process further events while processing this one.
+            if (IsBusy)
+                return;
+
+            // Handle events if any available.
+            lock (scanQueue)
+            {
+                if (scanQueue.Count > 0)
+                {
+                    // Type and OID are written together from one entry so the outputs always
+                    // describe the same scan.
+                    var nextOID = scanQueue.Dequeue();
+                    oidType.Value = nextOID.type;
+                    oid.Value = nextOID.oid;
+
+                    OnEventOccured();
+                }
+            }
+        }
+        #endregion
+
+        #region IOIDReadEvents Interface
+
+        public void OnOIDScanned(OIDEventData oidData, out bool consumeEvent)
+        {
+            // Check if we will use the queue as is, or clear it first.
+            bool useQueueVal = useQueue.GetValue();
+
+            // If we do not use queue and still processing, abort this early.
+            if (!useQueueVal && IsBusy)
+            {
+                consumeEvent = false;
+                return;
+            }
+
+            // On script event, we do things as usual!
+            var enabled = enabledVar.GetValue();
+            // A null variable means no gate was wired, so the event stays enabled by default.
+            if (enabled == null || enabled.Value)
+            {
+                lock (scanQueue)
+                {
+                    // Without queuing only the newest OID scan is kept, so a burst produces a
+                    // single event.
+                    if (!useQueueVal)
+                        scanQueue.Clear();
+                    scanQueue.Enqueue(oidData);
+                }
+                consumeEvent = consumeEvents.GetValue();
+            }
+            else
+            {
+                consumeEvent = false;
+            }
+        }
+
+        /// <summary>
+        /// Mapped scans are left for the mapped event node and never consumed here.
+        /// </summary>
+        public void OnMappedOIDScan(uint mappedID, out bool consumeEvent)
+        {
+            // Ignore these.
+            consumeEvent = false;
+        }
+        #endregion
+
+        #region Privates
+
+        private readonly Queue<OIDEventData> scanQueue = new Queue<OIDEventData>();
+        #endregion
+    }
+}
