@@ -44,11 +44,15 @@ namespace Toys.ScriptingNodes
             // Resetting on init and deinit keeps a scan from a previous run from finishing the
             // wait early.
             hasScanned = false;
+            if (stage)
+                ToyEventManager.SubscribeReadEvents(this);
             base.OnInit(stage);
         }
 
         protected override void OnDeinit(bool stage)
         {
+            if (stage)
+                ToyEventManager.UnsubscribeReadEvents(this);
             hasScanned = false;
             base.OnDeinit(stage);
         }

@@ -32,6 +32,25 @@ namespace Toys.Tests
         }
 
         [Fact]
+        public void WaitForToyScanFinishesOnAToyInItsFilter()
+        {
+            var wait = Node<WaitForToyScanScriptAction>("filterToys", new[] { ToyType.Card });
+            var after = Node<ToyScanScriptEvent>();
+            wait.Execute();
+            Toy(ToyType.Figure, 1);
+            wait.Update(0);
+            after.Update(0);
+            Assert.False(wait.IsDone);
+            Assert.Equal(1, after.TimesFired);
+
+            Toy(ToyType.Card, 9);
+            wait.Update(0);
+            Assert.True(wait.IsDone);
+            Assert.Equal(ToyType.Card, wait.GetOutput("toyType"));
+            Assert.Equal(9UL, wait.GetOutput("toyCode"));
+        }
+
+        [Fact]
         public void OIDScanEventFiresWithTheOID()
         {
             var node = Node<OIDScanScriptEvent>();
