@@ -107,7 +107,7 @@ namespace Toys.ScriptingNodes
         }
         #endregion
 
-        #region ICoordinateReadEvent Interface
+        #region ICoordinateEventReceiver Interface
 
         public void OnCoordinateScanned(CoordinateEventData coordinateData, out bool consumeEvent)
         {

@@ -97,7 +97,7 @@ namespace Toys.ScriptingNodes
         }
         #endregion
 
-        #region IOIDReadEvents Interface
+        #region IOIDEventReceiver Interface
 
         /// <summary>
         /// Raw OID scans are left for other receivers and never consumed here.

@@ -100,7 +100,7 @@ namespace Toys.ScriptingNodes
         }
         #endregion
 
-        #region IOIDReadEvents Interface
+        #region IOIDEventReceiver Interface
 
         public void OnOIDScanned(OIDEventData oidData, out bool consumeEvent)
         {

@@ -106,7 +106,7 @@ namespace Toys.ScriptingNodes
         }
         #endregion
 
-        #region IToyReadEvents Interface
+        #region IToyEventReceiver Interface
 
         public void OnToyRead(ToyEventData toyData, out bool consumeEvent)
         {

@@ -79,7 +79,7 @@ namespace Toys.ScriptingNodes
         }
         #endregion
 
-        #region IToyReadEvents Interface
+        #region IToyEventReceiver Interface
 
         /// <summary>
         /// Outputs are overwritten on every matching scan, so the last match before Update wins.
