@@ -88,8 +88,7 @@ namespace Toys.ScriptingNodes
                 // busy.
                 if (scanQueue.Count > 0)
                 {
-                    var nextID = scanQueue.Dequeue();
-                    mappedID.Value = nextID;
+                    mappedID.Value = scanQueue.Dequeue();
 
                     OnEventOccured();
                 }
